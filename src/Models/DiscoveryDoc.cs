@@ -1,0 +1,10 @@
+using Newtonsoft.Json;
+
+namespace RalmeTra.Models
+{
+    public class DiscoveryDoc
+    {
+        [JsonProperty("token_endpoint")]
+        public string TokenEndpoint { get; set; }
+    }
+}
