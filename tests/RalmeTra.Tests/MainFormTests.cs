@@ -72,13 +72,13 @@ namespace RalmeTra.Tests
         [Fact]
         public void ZipIsUnpackedBesideItselfAndDeleted()
         {
+            var build = Path.Combine(_dir, "build");
             var folder = Path.Combine(_dir, "install");
-            Directory.CreateDirectory(Path.Combine(folder, "src"));
-            File.WriteAllText(Path.Combine(folder, "src", "DALNORENLiides.exe"), "program");
-            var zip = Path.Combine(_dir, "build.zip");
-            ZipFile.CreateFromDirectory(Path.Combine(folder, "src"), zip);
-            File.Move(zip, Path.Combine(folder, "build.zip"));
-            zip = Path.Combine(folder, "build.zip");
+            Directory.CreateDirectory(build);
+            Directory.CreateDirectory(folder);
+            File.WriteAllText(Path.Combine(build, "DALNORENLiides.exe"), "program");
+            var zip = Path.Combine(folder, "build.zip");
+            ZipFile.CreateFromDirectory(build, zip);
 
             Call("ExtractZip", zip);
             File.Delete(zip);
