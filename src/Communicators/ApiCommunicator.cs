@@ -17,8 +17,8 @@ namespace RalmeTra.Communicators
     {
         public const string IdentityUser = @"CLIENT_ID_PLACEHOLDER";
         public const string IdentityPassword = @"CLIENT_SECRET_PLACEHOLDER";
-        public const string IdentityUrl = @"https://api.example/IdentityServer/";
-        public const string CcApiUrl = @"https://api.example/coreApi/";
+        public static string IdentityUrl => Properties.Settings.Default.IdentityUrl;
+        public static string CcApiUrl => Properties.Settings.Default.CcApiUrl;
 
         private readonly ITokenService _tokenService;
         public ApiCommunicator(ITokenDownloader tokenDownloader)

@@ -2,6 +2,7 @@ using System;
 using System.Net.Http;
 using System.Threading;
 using System.Threading.Tasks;
+using RalmeTra.Communicators;
 using RalmeTra.Extensions;
 using RalmeTra.Models;
 
@@ -66,7 +67,7 @@ namespace RalmeTra.Identity
         {
             try
             {
-                using (var httpClient = new HttpClient { BaseAddress = new Uri("https://api.example/IdentityServer/"), Timeout = TimeSpan.FromSeconds(10) })
+                using (var httpClient = new HttpClient { BaseAddress = new Uri(ApiCommunicator.IdentityUrl), Timeout = TimeSpan.FromSeconds(10) })
                 using (var req = new HttpRequestMessage(HttpMethod.Get, ".well-known/openid-configuration"))
                 {
                     var resp = await httpClient.SendAsync(req, cancellationToken);

@@ -12,5 +12,23 @@ namespace RalmeTra.Properties {
                 return defaultInstance;
             }
         }
+        
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("https://api.example/IdentityServer/")]
+        public string IdentityUrl {
+            get {
+                return ((string)(this["IdentityUrl"]));
+            }
+        }
+        
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("https://api.example/coreApi/")]
+        public string CcApiUrl {
+            get {
+                return ((string)(this["CcApiUrl"]));
+            }
+        }
     }
 }
