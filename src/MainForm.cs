@@ -144,7 +144,8 @@ namespace RalmeTra
 
                 srv.SetloginPWD(DatabaseConnectionHelper.Decrypt(dbInfo.DatabasePassword));
                 srv.Filename = directoryName + Path.DirectorySeparatorChar + @"Data\compucash.con";
-                srv.WriteConfig();
+                if (!srv.WriteConfig())
+                    throw new InvalidOperationException("Connection data could not be written");
 
                 string exeLocation = directoryName + Path.DirectorySeparatorChar + "DALNORENLiides.exe";
 

@@ -54,30 +54,33 @@ namespace RalmeTra.Communicators
         {
             var requestUri = $"Releases/LatestRelease?programId={progid}&&releaseTypeId={releasetype}";
             var badResp = false;
-            var messageHandler = new TokenMessageHandler(_tokenService);
-            var client = new HttpClient(messageHandler) { BaseAddress = new Uri(CcApiUrl) };
-            HttpResponseMessage resp;
-            using (var request = new HttpRequestMessage(HttpMethod.Get, requestUri))
+            using (var messageHandler = new TokenMessageHandler(_tokenService))
+            using (var client = new HttpClient(messageHandler) { BaseAddress = new Uri(CcApiUrl) })
             {
-                resp = await client.SendAsync(request);
-
-                if (!resp.IsSuccessStatusCode)
-                {
-                    badResp = true;
-                }
-            }
-            if (badResp)
-            {
-                requestUri = $"Releases/LatestRelease?programId=10&&releaseTypeId=1";
+                HttpResponseMessage resp;
                 using (var request = new HttpRequestMessage(HttpMethod.Get, requestUri))
                 {
                     resp = await client.SendAsync(request);
 
-                    if (!resp.IsSuccessStatusCode) throw new InvalidOperationException("GetBuilds: Connection to CysaVo server failed."); 
+                    if (!resp.IsSuccessStatusCode)
+                    {
+                        badResp = true;
+                    }
                 }
+                if (badResp)
+                {
+                    resp.Dispose();
+                    requestUri = $"Releases/LatestRelease?programId=10&&releaseTypeId=1";
+                    using (var request = new HttpRequestMessage(HttpMethod.Get, requestUri))
+                    {
+                        resp = await client.SendAsync(request);
+
+                        if (!resp.IsSuccessStatusCode) throw new InvalidOperationException("GetBuilds: Connection to CysaVo server failed."); 
+                    }
+                }
+                var data = await resp.Content.ReadAsJsonAsync<Models.DataAnswer<Models.Release>>();
+                return data.Data;
             }
-            var data = await resp.Content.ReadAsJsonAsync<Models.DataAnswer<Models.Release>>();
-            return data.Data;
         }
 
         public async Task<string> DownloadZipFromCentralAsync(int buildid, string filename)

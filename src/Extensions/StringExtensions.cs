@@ -6,7 +6,7 @@ namespace RalmeTra.Extensions
         {
             if (string.IsNullOrWhiteSpace(wordToWorkOn) || string.IsNullOrWhiteSpace(toRemove)) return wordToWorkOn;
 
-            if (toRemove.Length >= wordToWorkOn.Length) return wordToWorkOn;
+            if (toRemove.Length > wordToWorkOn.Length) return wordToWorkOn;
 
             var tempString = wordToWorkOn.Substring(0, toRemove.Length);
             return tempString == toRemove ? wordToWorkOn.Substring(toRemove.Length) : wordToWorkOn;
@@ -16,7 +16,7 @@ namespace RalmeTra.Extensions
         {
             if (string.IsNullOrWhiteSpace(wordToWorkOn) || string.IsNullOrWhiteSpace(toRemove)) return wordToWorkOn;
 
-            if (toRemove.Length >= wordToWorkOn.Length) return wordToWorkOn;
+            if (toRemove.Length > wordToWorkOn.Length) return wordToWorkOn;
 
             var tempString = wordToWorkOn.Substring(wordToWorkOn.Length - toRemove.Length);
 

@@ -34,6 +34,7 @@ namespace RalmeTra.Helpers
 
                 if (response.StatusCode == HttpStatusCode.Unauthorized && retryCount < _retryLimit)
                 {
+                    response.Dispose();
                     await Task.Delay(_retryTimeMs, cancellationToken);
                     await _tokenService.RefreshTokenAsync(cancellationToken);
                     retryCount++;

@@ -47,19 +47,20 @@ namespace RalmeTra.Identity
                 return _tokenStore;
             }
 
-            _tokenStore = new TokenStore{Requested = DateTime.Now};
+            var tokenStore = new TokenStore{Requested = DateTime.Now};
             try
             {
                 var disco = await GetDiscoveryDocAsync(cancellationToken);
                 var tok = await _tokenDownloader.DownloadToken(disco.TokenEndpoint);
-                _tokenStore.Token = tok.TokenValue;
-                _tokenStore.ExpiresIn = tok.TimeOut;
+                tokenStore.Token = tok.TokenValue;
+                tokenStore.ExpiresIn = tok.TimeOut;
             }
             catch (Exception e)
             {
                 throw new Exception("TokenService: Failed to get token.", e);
             }
 
+            _tokenStore = tokenStore;
             return _tokenStore;
         }
 

@@ -156,10 +156,12 @@ namespace RalmeTra.Models
                 XmlSerializer xs = new XmlSerializer(typeof(CentralServer));
 
                 // vaatame, et kui faili pole, siis teeme selle olemasolevast andmetest
-                TextWriter w = new StreamWriter(this.Filename);
-
-                // Serualizeerime
-                xs.Serialize(w, this);
+                using (TextWriter w = new StreamWriter(this.Filename))
+                {
+                    // Serualizeerime
+                    xs.Serialize(w, this);
+                }
+                res = true;
             }
             catch
             {
@@ -191,6 +193,7 @@ namespace RalmeTra.Models
                 {
                     // Deserializeerime *.xml faili sisu objekti
                     config = (CentralServer)xs.Deserialize(fs);
+                    res = true;
                 }
                 catch
                 {
@@ -235,6 +238,7 @@ namespace RalmeTra.Models
                     fs.Close(); // Sulgeme lugemise stream-i
                 }
 
+                config.Filename = AppPath() + @"Data\compucash.con";
                 config.WriteConfig();
 
                 if (File.Exists(AppPath() + @"Data\compucash.con"))
@@ -287,9 +291,9 @@ namespace RalmeTra.Models
 					   "Connection Timeout=320;");
 		}
         // Funktsioon konfi info kirjutamiseks faili nr 1
-        public void WriteConfig()
+        public bool WriteConfig()
         {
-            WriteConfig(filename);
+            return WriteConfig(filename);
         }
 
         // Lubab binaarfailist lugeda ainult CentralServer objekti
